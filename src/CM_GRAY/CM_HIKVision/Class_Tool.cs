@@ -55,6 +55,7 @@ namespace CM_HIKVision
             public MyCamera.cbOutputExdelegate cbImage;
             public System.Threading.ManualResetEvent GetMatManualResetEvent;
             public Emgu.CV.Mat mat;
+            public MyCamera.MV_CC_DEVICE_INFO Device;//打开的设备
         }
         CAMERA[] listCamera;
         List<Image<Gray, byte>> m_listOutImg = new List<Image<Gray, byte>>();
@@ -213,6 +214,7 @@ namespace CM_HIKVision
                     return true;
                 Class_Par.m_ListPar[CCDIndex].m_hCamera = CCDIndex;
                 listCamera[CCDIndex].Camera = new MyCamera();
+                listCamera[CCDIndex].Device = deveice;
 
                 listCamera[CCDIndex].FrameInfo = new MyCamera.MV_FRAME_OUT_INFO_EX();
                 listCamera[CCDIndex].cbImage = new MyCamera.cbOutputExdelegate(ImageCallBack);
@@ -439,14 +441,14 @@ namespace CM_HIKVision
         {
             try
             {
-                for (int i = 0; i < Class_Par.CCDCount; i++)
+                for (int i = 0; i < Class_Par.m_ListPar.Count; i++)
                 {
                     if (!Class_Par.m_ListPar[i].m_Using)
                         continue;
                     listCamera[i].Camera.MV_CC_StopGrabbing_NET();
                     listCamera[i].Camera.MV_CC_CloseDevice_NET();
                     listCamera[i].Camera.MV_CC_DestroyDevice_NET();
-                    listCamera[i].mat.Dispose();
+                    listCamera[i].mat?.Dispose();
                 }
                 Class_Note.Instance.ShowNote("CM_HIKVisionGray:关闭相机");
             }
@@ -660,7 +662,7 @@ namespace CM_HIKVision
         public bool SetAcquisitionMode(int Index)
         {
 
-            MyCamera.MV_CC_DEVICE_INFO device = (MyCamera.MV_CC_DEVICE_INFO)Marshal.PtrToStructure(m_pDeviceList.pDeviceInfo[Index], typeof(MyCamera.MV_CC_DEVICE_INFO));
+            MyCamera.MV_CC_DEVICE_INFO device = listCamera[Index].Device;
             MyCamera.MV_GIGE_DEVICE_INFO gigeInfo = (MyCamera.MV_GIGE_DEVICE_INFO)MyCamera.ByteToStruct(device.SpecialInfo.stGigEInfo, typeof(MyCamera.MV_GIGE_DEVICE_INFO));
 
             if (gigeInfo.chManufacturerName.ToUpper().Contains("HIKVISION"))
