@@ -36,7 +36,6 @@ namespace CM_HIKVision.Example
             MyCamera.TriggerLine0(Class_Par.m_ListPar[0].m_chSerialNumber);
             if (!finished.WaitOne(5000))
                 Console.WriteLine("no triggered picture");
-            tool.SetTiggerMode(false, true, 0);
             tool.CloseCamera();
             return 0;
         }

@@ -276,7 +276,8 @@ namespace MvCamCtrl.NET
         #endregion
 
         #region 节点
-        int GetNode<T>(Dictionary<string, T> nodes, string strKey, ref T value)
+        // 读写节点：设备未打开、名称未知或类型不对时返回错误码
+        int Node<T>(Dictionary<string, T> nodes, string strKey, ref T value, bool set)
         {
             lock (nodes)
             {
@@ -284,62 +285,52 @@ namespace MvCamCtrl.NET
                     return MV_E_CALLORDER;
                 if (!nodes.ContainsKey(strKey))
                     return MV_E_PARAMETER;
-                value = nodes[strKey];
-                return MV_OK;
-            }
-        }
-
-        int SetNode<T>(Dictionary<string, T> nodes, string strKey, T value)
-        {
-            lock (nodes)
-            {
-                if (!m_Opened)
-                    return MV_E_CALLORDER;
-                if (!nodes.ContainsKey(strKey))
-                    return MV_E_PARAMETER;
-                nodes[strKey] = value;
+                if (set)
+                    nodes[strKey] = value;
+                else
+                    value = nodes[strKey];
                 return MV_OK;
             }
         }
 
         public int MV_CC_GetFloatValue_NET(string strKey, ref MVCC_FLOATVALUE pstValue)
         {
-            return GetNode(m_Float, strKey, ref pstValue.fCurValue);
+            return Node(m_Float, strKey, ref pstValue.fCurValue, false);
         }
 
         public int MV_CC_SetFloatValue_NET(string strKey, float fValue)
         {
-            return SetNode(m_Float, strKey, fValue);
+            return Node(m_Float, strKey, ref fValue, true);
         }
 
         public int MV_CC_GetIntValue_NET(string strKey, ref MVCC_INTVALUE pstValue)
         {
-            return GetNode(m_Int, strKey, ref pstValue.nCurValue);
+            return Node(m_Int, strKey, ref pstValue.nCurValue, false);
         }
 
         public int MV_CC_SetIntValue_NET(string strKey, uint nValue)
         {
-            return SetNode(m_Int, strKey, nValue);
+            return Node(m_Int, strKey, ref nValue, true);
         }
 
         public int MV_CC_GetBoolValue_NET(string strKey, ref bool pbValue)
         {
-            return GetNode(m_Bool, strKey, ref pbValue);
+            return Node(m_Bool, strKey, ref pbValue, false);
         }
 
         public int MV_CC_SetBoolValue_NET(string strKey, bool bValue)
         {
-            return SetNode(m_Bool, strKey, bValue);
+            return Node(m_Bool, strKey, ref bValue, true);
         }
 
         public int MV_CC_GetEnumValue_NET(string strKey, ref MVCC_ENUMVALUE pstValue)
         {
-            return GetNode(m_Enum, strKey, ref pstValue.nCurValue);
+            return Node(m_Enum, strKey, ref pstValue.nCurValue, false);
         }
 
         public int MV_CC_SetEnumValue_NET(string strKey, uint nValue)
         {
-            return SetNode(m_Enum, strKey, nValue);
+            return Node(m_Enum, strKey, ref nValue, true);
         }
 
         public int MV_CC_SetCommandValue_NET(string strKey)
