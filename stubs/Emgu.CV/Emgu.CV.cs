@@ -1,5 +1,5 @@
 // Stand-in for Emgu.CV: only the members the module, the example and the tests use, for 8-bit gray pictures.
-// Unlike Emgu.CV, Image copies the pixels out of scan0, since the camera SDK reuses its buffer after the callback.
+// As in Emgu.CV, Image wraps the buffer at scan0 without copying it; Mat.Clone copies the pixels.
 using System;
 using System.Runtime.InteropServices;
 
@@ -18,35 +18,46 @@ namespace Emgu.CV
 
         public Image(int width, int height, int stride, IntPtr scan0)
         {
-            byte[] data = new byte[width * height];
-            for (int y = 0; y < height; y++)
-                Marshal.Copy(scan0 + y * stride, data, y * width, width);
-            Mat = new Mat(width, height, data);
+            Mat = new Mat(width, height, stride, scan0);
         }
     }
 
     public class Mat : IDisposable
     {
-        byte[] m_Data;
+        byte[] m_Data;//自有像素（Clone）
+        IntPtr m_Scan0;//或包装的缓冲区
+        int m_Stride;
 
         public int Width { get; private set; }
         public int Height { get; private set; }
 
-        internal Mat(int width, int height, byte[] data)
+        internal Mat(int width, int height, int stride, IntPtr scan0)
         {
             Width = width;
             Height = height;
-            m_Data = data;
+            m_Stride = stride;
+            m_Scan0 = scan0;
         }
 
         public byte[] GetRawData()
         {
-            return m_Data;
+            if (m_Data != null)
+                return (byte[])m_Data.Clone();
+            byte[] data = new byte[Width * Height];
+            for (int y = 0; y < Height; y++)
+                Marshal.Copy(m_Scan0 + y * m_Stride, data, y * Width, Width);
+            return data;
+        }
+
+        public Mat Clone()
+        {
+            return new Mat(Width, Height, 0, IntPtr.Zero) { m_Data = GetRawData() };
         }
 
         public void Dispose()
         {
             m_Data = null;
+            m_Scan0 = IntPtr.Zero;
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Hikvision's camera SDK MvCamCtrl.NET: the members the module calls, simulating GigE cameras.
 // The connected cameras are listed in the text file named by the variable MVCAM_DEVICES, one a line:
 // serial,model,manufacturer,picture (an 8-bit binary PGM file, or WIDTHxHEIGHT for a gray pattern).
+// As the driver does, each frame goes to the callback in one buffer that the next frame overwrites.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -151,6 +152,7 @@ namespace MvCamCtrl.NET
         string m_SerialNumber;
         bool m_Opened;
         byte[] m_Picture;
+        IntPtr m_Buffer;//驱动帧缓冲区，每帧复用
         int m_Width, m_Height;
         readonly Dictionary<string, float> m_Float = new Dictionary<string, float> { { "ExposureTime", 5000f }, { "Gamma", 1f } };
         readonly Dictionary<string, uint> m_Int = new Dictionary<string, uint> { { "Sharpness", 0 }, { "GevSCPSPacketSize", 576 } };
@@ -187,6 +189,7 @@ namespace MvCamCtrl.NET
             }
             else if (!ReadPgm(picture))
                 return MV_E_RESOURCE;
+            m_Buffer = Marshal.AllocHGlobal(m_Picture.Length);
             m_Opened = true;
             lock (s_Opened)
                 s_Opened[m_SerialNumber] = this;
@@ -271,6 +274,8 @@ namespace MvCamCtrl.NET
         public int MV_CC_DestroyDevice_NET()
         {
             m_Picture = null;
+            Marshal.FreeHGlobal(m_Buffer);
+            m_Buffer = IntPtr.Zero;
             return MV_OK;
         }
         #endregion
@@ -379,15 +384,8 @@ namespace MvCamCtrl.NET
                     for (int x = 0; x < m_Width; x++)
                         frame[y * m_Width + x] = m_Picture[(reverseY ? m_Height - 1 - y : y) * m_Width + (reverseX ? m_Width - 1 - x : x)];
                 MV_FRAME_OUT_INFO_EX frameInfo = new MV_FRAME_OUT_INFO_EX { nWidth = (ushort)m_Width, nHeight = (ushort)m_Height };
-                GCHandle handle = GCHandle.Alloc(frame, GCHandleType.Pinned);
-                try
-                {
-                    m_Callback(handle.AddrOfPinnedObject(), ref frameInfo, m_User);
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                Marshal.Copy(frame, 0, m_Buffer, frame.Length);
+                m_Callback(m_Buffer, ref frameInfo, m_User);
             }
         }
         #endregion

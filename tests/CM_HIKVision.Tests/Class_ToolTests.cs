@@ -81,19 +81,23 @@ namespace CM_HIKVision.Tests
             mirrored.ResverseX = true;
             Class_CCDPar closed = Slot("B");
             closed.m_Open = false;
-            Assert.True(Init(false, new[] { mirrored, closed }, CameraA, CameraB));
+            Assert.True(Init(false, new[] { mirrored, closed }, CameraA, CameraB, "C,MV-C,HIKVISION,8x2"));//相机C没有相机位
             bool reverseX = false;
             Assert.True(m_Tool.GetReverseX(0, ref reverseX) && reverseX);
             Assert.Equal(4, m_Tool.GetMat(0).Width);
-            Assert.Equal(2, Class_Par.CCDCount);
+            Assert.Equal(3, Class_Par.CCDCount);
             Assert.False(Class_Par.m_ListPar[1].m_Using);
         }
 
         [Fact]
-        public void InitCCD_FailsWhenEnumerationFails()
+        public void InitCCD_FailsWhenEnumerationOrOpeningFails()
         {
             Assert.False(Init(false, new[] { Slot("A") }, null));
             Assert.StartsWith("Enumerate devices fail", m_Tool.m_ErrMessage);
+            // 相机A打不开（图片文件不存在）
+            Assert.False(Init(false, new[] { Slot("A"), Slot("B") }, "A,MV-A,HIKVISION,missing.pgm", CameraB));
+            Assert.StartsWith("初始化相机异常---Open", m_Tool.m_ErrMessage);
+            Assert.Equal(6, m_Tool.GetMat(1).Width);
         }
 
         [Fact]
@@ -239,10 +243,12 @@ namespace CM_HIKVision.Tests
         public void SetReverse_MirrorsThePictures()
         {
             Assert.True(Init(false, new[] { Slot("A") }, PgmCamera()));
+            Emgu.CV.Mat before = m_Tool.GetMat(0);
             bool reverseX = false, reverseY = false;
             Assert.True(m_Tool.SetReverseX(0, true) && m_Tool.SetReverseY(0, true));
             Assert.True(m_Tool.GetReverseX(0, ref reverseX) && m_Tool.GetReverseY(0, ref reverseY) && reverseX && reverseY);
             Assert.Equal(new byte[] { 6, 5, 4, 3, 2, 1 }, m_Tool.GetMat(0).GetRawData());
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, before.GetRawData());//已取的图片不随后来的帧变
         }
 
         [Fact]

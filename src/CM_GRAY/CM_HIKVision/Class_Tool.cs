@@ -134,7 +134,7 @@ namespace CM_HIKVision
 
 
                 #region 相机SN打开
-
+                bool bOpen = true;//每个相机都打开成功
 
                 for (int i = 0; i < m_pDeviceList.nDeviceNum; i++)
                 {
@@ -151,12 +151,12 @@ namespace CM_HIKVision
                                 continue;
                             else
                             {
-                                OpenCCD(Index, device);
+                                bOpen &= OpenCCD(Index, device);
                             }
                         }
-                        else
+                        else if (i < Class_Par.m_ListPar.Count)//多出的相机不用
                         {
-                            OpenCCD(i, device);
+                            bOpen &= OpenCCD(i, device);
                         }
                     }
 
@@ -168,7 +168,7 @@ namespace CM_HIKVision
 
 
 
-                return true;
+                return bOpen;
 
             }
             catch (Exception ex)
@@ -322,7 +322,7 @@ namespace CM_HIKVision
         {
 
             int Index = (int)pUser;
-            listCamera[Index].mat = new Image<Gray, byte>((int)pFrameInfo.nWidth, (int)pFrameInfo.nHeight, (int)pFrameInfo.nWidth, pData).Mat;
+            listCamera[Index].mat = new Image<Gray, byte>((int)pFrameInfo.nWidth, (int)pFrameInfo.nHeight, (int)pFrameInfo.nWidth, pData).Mat.Clone();//驱动缓冲区只在回调内有效
 
             if (Class_Par.m_ListPar[Index].mV_CAM_TRIGGER_MODE == MyCamera.MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON )
             {
