@@ -295,7 +295,6 @@ namespace CM_HIKVision
 
 
 
-                MyCamera.MV_GIGE_DEVICE_INFO gigeInfo = (MyCamera.MV_GIGE_DEVICE_INFO)MyCamera.ByteToStruct(deveice.SpecialInfo.stGigEInfo, typeof(MyCamera.MV_GIGE_DEVICE_INFO));
                 SetAcquisitionMode(CCDIndex);
                 //开启取流
               
@@ -322,7 +321,7 @@ namespace CM_HIKVision
         {
 
             int Index = (int)pUser;
-            listCamera[Index].mat = new Image<Gray, byte>((int)pFrameInfo.nWidth, (int)pFrameInfo.nHeight, (int)pFrameInfo.nWidth, pData).Mat.Clone();//驱动缓冲区只在回调内有效
+            listCamera[Index].mat = new Image<Gray, byte>(pFrameInfo.nWidth, pFrameInfo.nHeight, pFrameInfo.nWidth, pData).Mat.Clone();//驱动缓冲区只在回调内有效
 
             if (Class_Par.m_ListPar[Index].mV_CAM_TRIGGER_MODE == MyCamera.MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON )
             {
@@ -409,7 +408,7 @@ namespace CM_HIKVision
         /// 
         public void SetExposure(int index, int Exposure)
         {
-            float exposureV = (float)Exposure;
+            float exposureV = Exposure;
 
             try
             {
@@ -422,7 +421,7 @@ namespace CM_HIKVision
                 Class_Note.Instance.ShowNote("设置曝光:" + exposureV.ToString());
                 Form_Output.Instance.ShowTexts("设置曝光:" + exposureV.ToString());
                 Instance.SetGrabbing(index, false);
-                int result = listCamera[index].Camera.MV_CC_SetFloatValue_NET("ExposureTime", exposureV);
+                listCamera[index].Camera.MV_CC_SetFloatValue_NET("ExposureTime", exposureV);
                 Instance.SetGrabbing(index, true);
 
             }
@@ -619,9 +618,9 @@ namespace CM_HIKVision
             if (nRet != MyCamera.MV_OK)
             {
                 m_ErrMessage = "MV_CAM_TRIGGER_MODE!" + nRet.ToString();
-                return (MyCamera.MV_CAM_TRIGGER_MODE)Enum.Parse(typeof(MyCamera.MV_CAM_TRIGGER_MODE), TiggerMode.nCurValue.ToString());
+                return (MyCamera.MV_CAM_TRIGGER_MODE)TiggerMode.nCurValue;
             }
-            return (MyCamera.MV_CAM_TRIGGER_MODE)Enum.Parse(typeof(MyCamera.MV_CAM_TRIGGER_MODE), TiggerMode.nCurValue.ToString());
+            return (MyCamera.MV_CAM_TRIGGER_MODE)TiggerMode.nCurValue;
 
         }
 
