@@ -143,7 +143,7 @@ namespace MvCamCtrl.NET
             MyCamera camera;
             lock (s_Opened)
                 s_Opened.TryGetValue(serialNumber, out camera);
-            if (camera != null && camera.m_Enum["TriggerMode"] == 1 && camera.m_Enum["TriggerSource"] == 0)
+            if (camera != null && camera.m_Enum["TriggerMode"] == (uint)MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON && camera.m_Enum["TriggerSource"] == (uint)MV_CAM_TRIGGER_SOURCE.MV_TRIGGER_SOURCE_LINE0)
                 camera.m_Pulse.Set();
         }
         #endregion
@@ -157,7 +157,7 @@ namespace MvCamCtrl.NET
         readonly Dictionary<string, float> m_Float = new Dictionary<string, float> { { "ExposureTime", 5000f }, { "Gamma", 1f } };
         readonly Dictionary<string, uint> m_Int = new Dictionary<string, uint> { { "Sharpness", 0 }, { "GevSCPSPacketSize", 576 } };
         readonly Dictionary<string, bool> m_Bool = new Dictionary<string, bool> { { "ReverseX", false }, { "ReverseY", false }, { "GammaEnable", false }, { "SharpnessEnable", false } };
-        readonly Dictionary<string, uint> m_Enum = new Dictionary<string, uint> { { "TriggerMode", 0 }, { "TriggerSource", 0 }, { "TriggerActivation", 0 }, { "AcquisitionMode", 2 } };
+        readonly Dictionary<string, uint> m_Enum = new Dictionary<string, uint> { { "TriggerMode", 0 }, { "TriggerSource", 0 }, { "TriggerActivation", 0 }, { "AcquisitionMode", (uint)MV_CAM_ACQUISITION_MODE.MV_ACQUISITION_CONTINUOUS } };
         cbOutputExdelegate m_Callback;
         IntPtr m_User;
         Thread m_Thread;

@@ -32,7 +32,7 @@ namespace CM_HIKVision.Tests
         #region 帮助
         static Class_CCDPar Slot(string serialNumber, bool trigger = false)
         {
-            return new Class_CCDPar { m_chSerialNumber = serialNumber, mV_CAM_TRIGGER_MODE = (MyCamera.MV_CAM_TRIGGER_MODE)(trigger ? 1 : 0) };
+            return new Class_CCDPar { m_chSerialNumber = serialNumber, mV_CAM_TRIGGER_MODE = trigger ? MyCamera.MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_ON : MyCamera.MV_CAM_TRIGGER_MODE.MV_TRIGGER_MODE_OFF };
         }
 
         // 保存相机位参数（内存清空），连接相机（null：列表读不到）
